@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace SplitTesting.Tests
+{
+    public class WeekAdvancedSubscriptionSplitTest : ISplitTest
+    {
+        public SplitTestGroup CurrentGroup { get; private set; }
+
+        public void Init(SplitTestGroup currentGroup)
+        {
+            CurrentGroup = currentGroup;
+        }
+
+        public string Identifier { get; } = "WeekAdvancedSubscriptionSplitTest";
+        public string StorageKey { get; } = "weekAdvancedSubscriptionSplitTest";
+        public string PaymentParametersIdentifier { get; } = "WeekAdvancedSubscriptionSplitTest";
+        public IEnumerable<SplitTestGroup> TestGroups { get; } = new[] { Groups.Enabled, Groups.Disabled };
+
+        public class Groups
+        {
+            public static SplitTestGroup Enabled = new SplitTestGroup("Enabled");
+            public static SplitTestGroup Disabled = new SplitTestGroup("Disabled");
+        }
+    }
+}
