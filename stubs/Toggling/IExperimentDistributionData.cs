@@ -1,0 +1,12 @@
+// Stand-in for the Toggling library (Toggling.Experiments): only the members that SplitTesting calls.
+using System.Collections.Generic;
+
+namespace Toggling.Experiments
+{
+    public interface IExperimentDistributionData<T>
+    {
+        string Name { get; }
+        string ForcedVariantName { get; }
+        IEnumerable<T> VariantModels { get; }
+    }
+}

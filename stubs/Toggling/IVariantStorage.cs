@@ -1,0 +1,10 @@
+// Stand-in for the Toggling library (Toggling.Experiments): only the members that SplitTesting calls.
+namespace Toggling.Experiments
+{
+    public interface IVariantStorage
+    {
+        bool ValueExists(string key);
+        string Load(string key);
+        void Save(string key, string value);
+    }
+}
