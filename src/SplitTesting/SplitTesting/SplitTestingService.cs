@@ -48,10 +48,10 @@ namespace SplitTesting
             var fields = groups.GetFields(BindingFlags.Static | BindingFlags.Public);
             foreach (var field in fields)
             {
-                if (!(field.GetValue(null) is SplitTestGroup))
+                if (!(field.GetValue(null) is SplitTestGroup group))
                     throw new Exception($"{test.Name} Groups field {field.Name} is not {nameof(SplitTestGroup)}");
                 
-                if (field.Name != ((SplitTestGroup)field.GetValue(null)).GroupName)
+                if (field.Name != group.GroupName)
                     throw new Exception($"{test.Name} Groups field's name {field.Name} is not equal to GroupName property of {nameof(SplitTestGroup)} class");
             }
         }
